@@ -10,6 +10,7 @@ using Crestron.RAD.Common.Enums;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Input;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Output;
+using System.Net;
 namespace SwitcherSolution
 {
     /// <summary>
@@ -31,6 +32,17 @@ namespace SwitcherSolution
         int ITcp.Port
         {
             get { return base.Port; }
+        }
+
+        /// <summary>
+        /// Called by the control system with the amplifier's address: creates the protocol, hands
+        /// it on, then initializes it, so its first connection report reaches Connected.
+        /// </summary>
+        public void Initialize(IPAddress ipAddress, int port)
+        {
+            Port = port;
+            DeviceProtocol = new SwitcherProtocol(new TcpTransport(), Id, ipAddress.ToString(), port, NumZones);
+            DeviceProtocol.Initialize(DriverData);
         }
 
         #endregion

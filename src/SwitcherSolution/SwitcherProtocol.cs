@@ -106,7 +106,7 @@ namespace SwitcherSolution
             DBG.d(string.Format("_onMuteFeedback output {0} - level {1}", zone, state));
             // Feedback zone numbers map to extenders named OUTPUT#n; zone 1 maps to OUTPUT#1.
             string ApiIdent = string.Format("OUTPUT#{0}", zone);
-            DBG.v(string.Format("_onVolumeFeedback - ApiIdentifier : {0}", ApiIdent));
+            DBG.v(string.Format("_onMuteFeedback - ApiIdentifier : {0}", ApiIdent));
             // The formatted identifier always has text, so this check always passes.
             if (ApiIdent.HasValue())
             {
