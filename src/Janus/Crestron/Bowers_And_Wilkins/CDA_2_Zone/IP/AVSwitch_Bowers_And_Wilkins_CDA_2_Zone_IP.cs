@@ -17,7 +17,7 @@ namespace Janus.Crestron.Bowers_And_Wilkins.CDA_2_Zone.IP
     {
         private readonly string _deviceId;
         private readonly string _name;
-        private readonly string _infomation;
+        private readonly string _information;
         private global::Crestron.RAD.DeviceTypes.Gateway.GatewayPairedDeviceInformation _pairedDeviceInfo;
 
         #region Constructors
@@ -34,7 +34,7 @@ namespace Janus.Crestron.Bowers_And_Wilkins.CDA_2_Zone.IP
         {
             _deviceId = id;
             _name = name;
-            _infomation = information;
+            _information = information;
             NumZones = 2;
 
             _pairedDeviceInfo = new global::Crestron.RAD.DeviceTypes.Gateway.GatewayPairedDeviceInformation(id, name, information, "Janus Technology", "SwitcherTemplate", "AV Switcher", "");
