@@ -114,8 +114,8 @@ namespace SwitcherSolution
                 // would throw here.
                 var avExtender = GetExtenderByApiIdentifier(ApiIdent);
                 // Only a state of exactly 1 counts as muted; any other value reads as unmuted.
-                avExtender.Muted = state == 1 ? true : false;
-                DBG.v(string.Format("_onMuteFeedback - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, state == 1 ? true : false));
+                avExtender.Muted = state == 1;
+                DBG.v(string.Format("_onMuteFeedback - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, state == 1));
             }
         }
 
@@ -128,8 +128,8 @@ namespace SwitcherSolution
             {
                 var avExtender = GetExtenderByApiIdentifier(ApiIdent);
                 // The reported level is taken as a percentage unchanged.
-                avExtender.VolumePercent = (uint)level;
-                DBG.d(string.Format("onVolumeDelegate - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, level.ToString()));
+                avExtender.VolumePercent = level;
+                DBG.d(string.Format("onVolumeDelegate - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, level));
             }
         }
 
@@ -142,8 +142,8 @@ namespace SwitcherSolution
             {
                 var avExtender = GetExtenderByApiIdentifier(ApiIdent);
                 // Only a state of exactly 1 counts as powered on.
-                avExtender.PowerIsOn = state == 1 ? true : false;
-                DBG.v(string.Format("_onPowerFeedback - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, state == 1 ? true : false));
+                avExtender.PowerIsOn = state == 1;
+                DBG.v(string.Format("_onPowerFeedback - avExtender : {0} - level : {1}", avExtender.ApiIdentifier, state == 1));
             }
         }
 
@@ -206,7 +206,7 @@ namespace SwitcherSolution
         /// </summary>
         public override void ExtenderSetVolume(AudioVideoExtender extender, uint volume)
         {
-            DBG.i(string.Format("Extender {0} to Volume {1}", extender.ApiIdentifier, volume.ToString()));
+            DBG.i(string.Format("Extender {0} to Volume {1}", extender.ApiIdentifier, volume));
             if (!string.IsNullOrEmpty(extender.ApiIdentifier))
             {
                 ushort id = GetIdFromIdent(extender.ApiIdentifier);
