@@ -30,7 +30,7 @@ namespace SwitcherSolution
             var arg = cmd.ToString().Split(' ');
             if (arg[0].ToLower().Contains("debug"))
             {
-                Janus.Debug.Debug.ConsoleCommand(arg);
+                Debug.ConsoleCommand(arg);
             }
         }
 

@@ -4,6 +4,7 @@ using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Janus.Crestron.Bowers_And_Wilkins.CDA_Series;
 using Crestron.RAD.DeviceTypes.AudioVideoSwitcher.Extender;
+using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.Common.Enums;
 using Crestron.SimplSharp;
 
@@ -18,7 +19,7 @@ namespace Janus.Crestron.Bowers_And_Wilkins.CDA_2_Zone.IP
         private readonly string _deviceId;
         private readonly string _name;
         private readonly string _information;
-        private global::Crestron.RAD.DeviceTypes.Gateway.GatewayPairedDeviceInformation _pairedDeviceInfo;
+        private GatewayPairedDeviceInformation _pairedDeviceInfo;
 
         #region Constructors
         public AVSwitch_Bowers_And_Wilkins_CDA_2_Zone_IP()
@@ -37,13 +38,13 @@ namespace Janus.Crestron.Bowers_And_Wilkins.CDA_2_Zone.IP
             _information = information;
             NumZones = 2;
 
-            _pairedDeviceInfo = new global::Crestron.RAD.DeviceTypes.Gateway.GatewayPairedDeviceInformation(id, name, information, "Janus Technology", "SwitcherTemplate", "AV Switcher", "");
+            _pairedDeviceInfo = new GatewayPairedDeviceInformation(id, name, information, "Janus Technology", "SwitcherTemplate", "AV Switcher", "");
         }
         #endregion
 
         #region AGateway Implementation
 
-        public global::Crestron.RAD.DeviceTypes.Gateway.GatewayPairedDeviceInformation PairedDeviceInformation
+        public GatewayPairedDeviceInformation PairedDeviceInformation
         {
             get
             {
