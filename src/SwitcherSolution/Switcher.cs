@@ -16,7 +16,8 @@ namespace SwitcherSolution
     /// <summary>
     /// Base switcher that carries the zone count for the protocol.
     /// </summary>
-    public class Switcher : AAudioVideoSwitcher, ITcp, ISerial    {
+    public class Switcher : AAudioVideoSwitcher, ITcp, ISerial
+    {
         public ushort NumZones { get; set; }
 
         public Switcher()
